@@ -1,0 +1,59 @@
+using log4net;
+using log4net.Config;
+using log4net.Appender;
+using log4net.Layout;
+using System;
+using System.Security.AccessControl;
+
+namespace Utility.Logging {
+    public static class Logger {
+
+        #region Fields
+
+        private static readonly string LOGNAME = "HardwareService";
+        private static readonly ILog _Log = LogManager.GetLogger(LOGNAME);
+
+        private static bool _LoggingConfigured = false;
+
+        #endregion
+
+        /// <summary>
+        /// Configures log4net with its basic console setup on the first log call. The flag is not
+        /// locked, so two threads racing on the first call may both configure.
+        /// </summary>
+        private static void EnsureLogging() {
+            if(_LoggingConfigured) { return; }
+
+            BasicConfigurator.Configure();
+            _LoggingConfigured = true;
+        }
+
+        public static void Fatal(Object objectToLog) {
+
+            EnsureLogging();
+            _Log.Fatal(objectToLog);
+
+        }
+
+        public static void Error(Object objectToLog) {
+            EnsureLogging();
+            _Log.Error(objectToLog);
+        }
+
+        public static void Warn(Object objectToLog) {
+            EnsureLogging();
+            _Log.Warn(objectToLog);
+        }
+
+        public static void Info(Object objectToLog) {
+            EnsureLogging();
+            _Log.Info(objectToLog);
+        }
+
+        public static void Debug(Object objectToLog) {
+            EnsureLogging();
+            _Log.Debug(objectToLog);
+        }
+
+    }
+}
