@@ -1,0 +1,7 @@
+namespace ZalreRia.HardwareLicensing.Client.Contracts
+{
+    public interface ILicensingServiceConnectionFactory
+    {
+        ILicensingServiceConnection CreateConnection(ILicensingServiceCallback callback);
+    }
+}

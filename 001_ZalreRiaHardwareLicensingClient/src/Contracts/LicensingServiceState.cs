@@ -1,0 +1,9 @@
+namespace ZalreRia.HardwareLicensing.Client.Contracts
+{
+    public enum LicensingServiceState
+    {
+        NotInstalled,
+        Closed,
+        Connected
+    }
+}

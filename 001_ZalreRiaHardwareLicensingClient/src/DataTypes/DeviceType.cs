@@ -1,0 +1,7 @@
+namespace ZalreRia.HardwareLicensing.DataTypes
+{
+    public enum DeviceType
+    {
+        None = 0
+    }
+}
