@@ -1,6 +1,5 @@
 using System.Configuration;
-using System.Linq;
-using System.Xml.Linq;
+using System.IO;
 using Utility;
 using Xunit;
 
@@ -12,9 +11,7 @@ namespace Tests
 		public void LoadFromConfig_WritesMissingSectionWithDefaults_AndReadsBackWhatWasSaved()
 		{
 			Configuration config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
-			XDocument file = XDocument.Load(config.FilePath);
-			file.Descendants().Where(e => e.Name == "HardwareServiceSettings" || (string)e.Attribute("name") == "HardwareServiceSettings").Remove();
-			file.Save(config.FilePath);
+			File.Delete(config.FilePath);
 
 			var settings = new HardwareServiceSettings();
 			settings.LoadFromConfig();
