@@ -47,6 +47,19 @@ namespace Tests
         }
 
         [Fact]
+        public void ServiceThatNeverReachesRunning_TryConnectGivesUpAndStaysClosed()
+        {
+            var host = new FakeLicensingHost { StartsRunning = false };
+            var client = new LicensingServiceClient(host, host);
+
+            Task<LicensingServiceState> connecting = Task.Run(() => client.TryConnect());
+
+            Assert.True(connecting.Wait(TimeSpan.FromSeconds(60)));
+            Assert.Equal(LicensingServiceState.Closed, connecting.Result);
+            Assert.Equal(0, host.ConnectionsCreated);
+        }
+
+        [Fact]
         public void ConnectionThatFailsToOpen_LeavesTheClientClosed_AndALaterTryConnectConnects()
         {
             var host = new FakeLicensingHost { Running = true };
@@ -100,6 +113,7 @@ namespace Tests
 
             public bool Installed { get; set; } = true;
             public bool Running { get => _running; set => _running = value; }
+            public bool StartsRunning { get; set; } = true;
             public Queue<bool> OpenResults { get; } = new Queue<bool>();
             public ILicensingServiceCallback Callback { get; private set; }
             public int ConnectionsCreated { get; private set; }
@@ -111,7 +125,7 @@ namespace Tests
             public bool IsRunning => Running;
 
             // The service reaches Running a little after it was asked to start.
-            public void Start() => Task.Delay(50).ContinueWith(t => Running = true);
+            public void Start() => Task.Delay(50).ContinueWith(t => Running = StartsRunning);
 
             public ILicensingServiceConnection CreateConnection(ILicensingServiceCallback callback)
             {

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using Utility;
 using Xunit;
 
@@ -62,7 +63,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void ConfigureSetting_RunsNothingForAnUnsafeArgument_AndThrowsForANullValue()
+		public void ConfigureSetting_RunsNothingForAnUnsafeArgument_ThrowsForANullValue_AndReturnsWhenPowercfgFails()
 		{
 			WriteSchemes("active " + Balanced);
 			PowerScheme scheme = WindowsPowerCfg.GetCurrentScheme();
@@ -72,6 +73,11 @@ namespace Tests
 
 			Assert.Equal(before, File.ReadAllText(_schemesFile));
 			Assert.Throws<ArgumentNullException>(() => WindowsPowerCfg.ConfigureSetting(scheme, PowerMode.AC, scheme.ButtonsAndLid.PowerButtonAction, null));
+
+			// powercfg fails when the scheme was deleted after the listing; the call still returns.
+			File.WriteAllLines(_schemesFile, new[] { "scheme " + PowerSaver + " Power saver" });
+			Task configuring = Task.Run(() => WindowsPowerCfg.ConfigureSetting(scheme, PowerMode.AC, scheme.ButtonsAndLid.PowerButtonAction, 1));
+			Assert.True(configuring.Wait(TimeSpan.FromSeconds(30)));
 		}
 	}
 }

@@ -116,8 +116,8 @@ namespace ZalreRia.HardwareLicensing.Client
 
             try
             {
-                // Returns false when not installed or when the wait was cancelled before the
-                // service reached Running; the state stays Closed in the second case, so a later
+                // Returns false when not installed or when the wait was cancelled or timed out before
+                // the service reached Running; the state stays Closed in the second case, so a later
                 // call can retry.
                 if (!StartServiceIfNecessary(ct))
                 {
@@ -294,9 +294,9 @@ namespace ZalreRia.HardwareLicensing.Client
             {
                 _serviceController.Start();
 
-                // Busy-waits with no timeout, so if the service never reaches Running this only
-                // returns on cancellation.
-                SpinWait.SpinUntil(() => _serviceController.IsRunning || ct.IsCancellationRequested);
+                // Waits at most 30 seconds, as long as Windows gives a service to start, or until
+                // cancellation.
+                SpinWait.SpinUntil(() => _serviceController.IsRunning || ct.IsCancellationRequested, TimeSpan.FromSeconds(30));
             }
 
             return _serviceController.IsRunning;

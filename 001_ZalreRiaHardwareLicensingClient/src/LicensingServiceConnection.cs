@@ -119,15 +119,16 @@ namespace ZalreRia.HardwareLicensing.Client
         }
 
         /// <summary>
-        /// A fresh binding is built for every attempt. ReceiveTimeout of zero is kept as set;
-        /// message sizes are capped at 64 KB.
+        /// A fresh binding is built for every attempt. ReceiveTimeout is infinite so the duplex
+        /// session stays open while idle between calls and licence-change notifications; message
+        /// sizes are capped at 64 KB.
         /// </summary>
         private static Binding CreateBinding() =>
             new NetNamedPipeBinding
             {
                 CloseTimeout = TimeSpan.FromMinutes(1),
                 OpenTimeout = TimeSpan.FromMinutes(1),
-                ReceiveTimeout = TimeSpan.Zero,
+                ReceiveTimeout = TimeSpan.MaxValue,
                 SendTimeout = TimeSpan.FromMinutes(1),
                 TransactionFlow = false,
                 TransferMode = TransferMode.Buffered,

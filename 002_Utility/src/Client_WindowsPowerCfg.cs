@@ -49,23 +49,26 @@ namespace Utility {
                 command.AppendFormat("&& powercfg.exe -setActive {0}", scheme.GUID);
             }
 
-            // Ends the cmd session so WaitForExit below returns.
+            // Ends the cmd session once powercfg succeeds.
             command.Append(" && exit");
 
 
             try {
 
-                Process p = new Process() {
+                using(Process p = new Process() {
                     StartInfo = GetPowerCfgProcessInfo()
-                };
-                p.Start();
-                // Output is read asynchronously so full pipes cannot stall the child while we
-                // wait.
-                p.BeginOutputReadLine();
-                p.BeginErrorReadLine();
-                p.StandardInput.WriteLine(command);
+                }) {
+                    p.Start();
+                    // Output is read asynchronously so full pipes cannot stall the child while we
+                    // wait.
+                    p.BeginOutputReadLine();
+                    p.BeginErrorReadLine();
+                    p.StandardInput.WriteLine(command);
+                    // Closing its input ends cmd even when powercfg fails, so WaitForExit returns.
+                    p.StandardInput.Close();
 
-                p.WaitForExit();
+                    p.WaitForExit();
+                }
 
             } catch (Exception p) {
                 Logging.Logger.Error("Error attempting to configure power settings. Error was: " + p.ToString());
@@ -99,19 +102,21 @@ namespace Utility {
                 _GetAllSchemesRawData.Clear();
                 _AllSchemes.Clear();
 
-                Process p = new Process() {
+                using(Process p = new Process() {
                     StartInfo = GetPowerCfgProcessInfo()
-                };
-                p.ErrorDataReceived += new DataReceivedEventHandler(GetAllSchemes_ErrorReceived);
-                p.OutputDataReceived += new DataReceivedEventHandler(GetAllSchemes_DataReceived);
-                p.EnableRaisingEvents = true;
-                p.Start();
-                p.BeginOutputReadLine();
-                p.BeginErrorReadLine();
-                // The handler below parses each line this command prints.
-                p.StandardInput.WriteLine("powercfg.exe -list && exit");
+                }) {
+                    p.ErrorDataReceived += new DataReceivedEventHandler(GetAllSchemes_ErrorReceived);
+                    p.OutputDataReceived += new DataReceivedEventHandler(GetAllSchemes_DataReceived);
+                    p.EnableRaisingEvents = true;
+                    p.Start();
+                    p.BeginOutputReadLine();
+                    p.BeginErrorReadLine();
+                    // The handler below parses each line this command prints.
+                    p.StandardInput.WriteLine("powercfg.exe -list && exit");
+                    p.StandardInput.Close();
 
-                p.WaitForExit();
+                    p.WaitForExit();
+                }
 
             } catch (Exception p) {
                 Console.WriteLine(p);

@@ -45,6 +45,7 @@ namespace Utility
 			WindowsHomeKeyEnabled = src.WindowsHomeKeyEnabled;
 			HomeButton.CopyFrom(src.HomeButton);
 			PowerButtonSleep = src.PowerButtonSleep;
+			PowerButton.CopyFrom(src.PowerButton);
 			SidewaysSwipeEnabled = src.SidewaysSwipeEnabled;
 		}
 

@@ -14,18 +14,21 @@ namespace Utility.Logging {
         private static readonly ILog _Log = LogManager.GetLogger(LOGNAME);
 
         private static bool _LoggingConfigured = false;
+        private static readonly object _LoggingLock = new object();
 
         #endregion
 
         /// <summary>
-        /// Configures log4net with its basic console setup on the first log call. The flag is not
-        /// locked, so two threads racing on the first call may both configure.
+        /// Configures log4net with its basic console setup on the first log call. The flag is
+        /// checked under a lock, so threads racing on the first call configure it once.
         /// </summary>
         private static void EnsureLogging() {
-            if(_LoggingConfigured) { return; }
+            lock(_LoggingLock) {
+                if(_LoggingConfigured) { return; }
 
-            BasicConfigurator.Configure();
-            _LoggingConfigured = true;
+                BasicConfigurator.Configure();
+                _LoggingConfigured = true;
+            }
         }
 
         public static void Fatal(Object objectToLog) {

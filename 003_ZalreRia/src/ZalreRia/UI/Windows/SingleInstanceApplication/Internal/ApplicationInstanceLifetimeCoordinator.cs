@@ -118,6 +118,8 @@ namespace ZalreRia.UI.Windows.SingleInstanceApplication.Internal
             }
             catch (AbandonedMutexException)
             {
+                // The wait still took ownership of the mutex.
+                _lockAcquired = true;
                 _traceSource.TraceEvent(TraceEventType.Information, 0, "LifetimeCoordinator: Acquired abandoned mutex, proceeding to initialize as normal.");
             }
 

@@ -41,6 +41,11 @@ namespace ZalreRia.UI.Windows.SingleInstanceApplication.Internal
         private static void InvokeOnRunningInstance(Action<RunningInstanceClient> todo)
         {
             var runningInstanceClient = ConnectToRunningInstance();
+            if (runningInstanceClient == null)
+            {
+                return;
+            }
+
             try
             {
                 todo(runningInstanceClient);
@@ -55,7 +60,15 @@ namespace ZalreRia.UI.Windows.SingleInstanceApplication.Internal
         private static RunningInstanceClient ConnectToRunningInstance()
         {
             var runningInstanceClient = new RunningInstanceClient();
-            runningInstanceClient.Open();
+            try
+            {
+                runningInstanceClient.Open();
+            }
+            catch (Exception exception) when (exception is CommunicationException || exception is TimeoutException)
+            {
+                runningInstanceClient.Abort();
+                return null;
+            }
 
             if (runningInstanceClient.State == CommunicationState.Opened || runningInstanceClient.State == CommunicationState.Opening)
             {
