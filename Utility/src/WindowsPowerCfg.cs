@@ -70,8 +70,8 @@ namespace Utility {
                     p.WaitForExit();
                 }
 
-            } catch (Exception p) {
-                Logging.Logger.Error("Error attempting to configure power settings. Error was: " + p.ToString());
+            } catch (Exception ex) {
+                Logging.Logger.Error("Error attempting to configure power settings. Error was: " + ex.ToString());
             }
 
         }
@@ -118,8 +118,8 @@ namespace Utility {
                     p.WaitForExit();
                 }
 
-            } catch (Exception p) {
-                Console.WriteLine(p);
+            } catch (Exception ex) {
+                Console.WriteLine(ex);
             }
 
             return _AllSchemes;
@@ -154,8 +154,7 @@ namespace Utility {
                 // Any '*' in the line, including one inside the name, marks the scheme active.
                 bool act = e.Data.IndexOf("*") > -1;
 
-                PowerScheme sch = new PowerScheme(guid, name, act);
-                _AllSchemes.Add(sch);
+                _AllSchemes.Add(new PowerScheme(guid, name, act));
 
             }
 
@@ -181,7 +180,7 @@ namespace Utility {
         /// </summary>
         private static ProcessStartInfo GetPowerCfgProcessInfo() {
 
-            ProcessStartInfo ret = new ProcessStartInfo() {
+            return new ProcessStartInfo() {
                 FileName = "C:\\Windows\\System32\\cmd.exe",
                 RedirectStandardOutput = true,
                 RedirectStandardError = true,
@@ -189,8 +188,6 @@ namespace Utility {
                 UseShellExecute = false,
                 CreateNoWindow = true
             };
-
-            return ret;
         }
 
         #endregion
